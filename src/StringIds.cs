@@ -1,0 +1,18 @@
+namespace RenroZo
+{
+    public enum StringIds
+    {
+        None ,
+        AlreadyRunningProcess ,
+        UpdateListPatchFail ,
+        PatchedLauncher ,
+        UpdateActionText ,
+        GameStartActionText ,
+        NeedLauncherUpdate ,
+        NeedArgument ,
+        InstallationError ,
+        FailCultureInfo ,
+        QuitErrorDefault ,
+        Max
+    }
+}
