@@ -447,11 +447,11 @@ namespace RenroZo
 
         #region Private
         /// <summary>
-        /// Min and Max are exclusive bounds; a value between them must also be a declared member.
+        /// None and Max are exclusive bounds; a value between them must also be a declared member.
         /// </summary>
         private bool IsValidStringIds(StringIds id)
         {
-            if (StringIds.Min >= id || StringIds.Max <= id)
+            if (StringIds.None >= id || StringIds.Max <= id)
             {
                 return false;
             }

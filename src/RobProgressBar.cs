@@ -18,6 +18,16 @@ namespace RenroZo
         }
 
         /// <summary>
+        /// Sets the bar from GetProgressRolePerValue, which clamps only its top, so the value is
+        /// kept between Minimum and Maximum here.
+        /// </summary>
+        public void SetRolePerValue(int ncount, int mcount)
+        {
+            int value = RobLauncherStringBundle.GetProgressRolePerValue(ncount, mcount);
+            this.Value = System.Math.Max(this.Minimum, System.Math.Min(this.Maximum, value));
+        }
+
+        /// <summary>
         /// Left empty so the background is not erased before OnPaint, since OnPaint covers the
         /// whole control.
         /// </summary>

@@ -97,7 +97,7 @@ namespace RenroZo
                                     RobLauncherMgmt.Instance.WatcherSkipFolderName(dir);
                                 }
 
-                                _web.DownloadFileAsync(new Uri(_webPath), _locPath);
+                                _web.DownloadFileAsync(new Uri(_webPath), _locPath, _locPath);
                             }
                             catch (Exception error)
                             {
@@ -132,6 +132,7 @@ namespace RenroZo
                                 RobLauncherMgmt.Instance.CloseApplication_ByError(StringIds.InstallationError);
                                 return;
                             }
+                            RobLauncherMgmt.Instance.RemoveAddWatcherCount(RobLauncherStringBundle.Instance.RevertOriginalFileName(filePath));
                             RobLauncherMgmt.Instance.MainForm.OnProgressData(_releaseZipList.Count, _maxUnZipCount, fileName);
                         }
                     }
@@ -162,7 +163,8 @@ namespace RenroZo
 
         private void WcDownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
-            _releaseZipList.Enqueue(_locPath);
+            _releaseZipList.Enqueue((string)e.UserState);
+            RobLauncherMgmt.Instance.RemoveAddWatcherCount((string)e.UserState);
             RobLauncherMgmt.Instance.MainForm.OnProgressData(_downloadList.Count, _maxDownCount, _cutPath);
         }
     }
@@ -262,7 +264,7 @@ namespace RenroZo
                                     string dir = Path.GetDirectoryName(_locPath);
                                     if (false == Directory.Exists(dir)) { Directory.CreateDirectory(dir); }
 
-                                    _web.DownloadFileAsync(new Uri(_webPath), _locPath);
+                                    _web.DownloadFileAsync(new Uri(_webPath), _locPath, _locPath);
                                 }
                                 catch (Exception error)
                                 {
@@ -323,7 +325,7 @@ namespace RenroZo
 
         private void WcDownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
-            _releaseZipList.Enqueue(_locPath);
+            _releaseZipList.Enqueue((string)e.UserState);
         }
     }
 
@@ -603,6 +605,14 @@ namespace RenroZo
                                 if (checkSum.Equals(vfs.CheckSum))
                                 {
                                     _deleteTargets.Remove(nameCode);
+                                }
+                                else
+                                {
+                                    // A file whose checksum differs is deleted, then downloaded again.
+                                    if (null == _downloadList)
+                                        _downloadList = new Queue<string>();
+
+                                    _downloadList.Enqueue(vfs.OriginalName);
                                 }
                             }
 
