@@ -95,6 +95,9 @@ namespace RenroZo.Tests
                 PictureBox banner = form.Controls.OfType<PictureBox>().Single();
                 RobTestLauncher.Pump(() => banner.Image.Width > 1);
                 Assert.Equal(Color.SteelBlue.ToArgb(), ((Bitmap)banner.Image).GetPixel(300, 200).ToArgb());
+
+                ((IMainForm)form).SetBannerImage(RobLauncherStringBundle.BannerAdress + "missing.png");
+                RobTestLauncher.Pump(() => banner.Image.Width > 1 && ((Bitmap)banner.Image).GetPixel(300, 200).ToArgb() == Color.DarkOrange.ToArgb());
             }
         }
 

@@ -74,11 +74,13 @@ namespace RenroZo.Tests
         }
 
         /// <summary>
-        /// Drops the launcher's state as a new process would, keeping both folders.
+        /// Drops the launcher's state as a new process would, keeping both folders. The quit that
+        /// Application.Exit left is taken, or the next message box would close at once.
         /// </summary>
         public void Restart()
         {
             CloseLauncher();
+            Application.DoEvents();
             foreach (var pair in _initialStatics)
             {
                 pair.Key.SetValue(null, pair.Value);
