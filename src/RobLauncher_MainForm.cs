@@ -9,24 +9,18 @@ namespace RenroZo
     /// The launcher's main window, drawn with the art and fonts that RobLauncherResourceMgmt built;
     /// a missing image or font leaves that control plain. F12 opens the debug window.
     /// </summary>
-    public class RobLauncher_MainForm : Form, IMainForm
+    public class RobLauncher_MainForm : RobLauncher_BaseForm
     {
-        private Timer _timer = new Timer();
         private Button _closeButton = new Button();
         private Button _shrinkButton = new Button();
         private Button _fileCheckButton = new Button();
         private Button _gameStartButton = new Button();
         private PictureBox _bannerPicture = new PictureBox();
-        private Label _statusLabel = new Label();
-        private Label _outputLabel = new Label();
-        private RobProgressBar _progressBar = new RobProgressBar();
 
         public RobLauncher_MainForm()
         {
-            this.Text = RobLauncherStringBundle.LauncherProcessName;
             this.ClientSize = new Size(800, 480);
             this.FormBorderStyle = FormBorderStyle.None;
-            this.StartPosition = FormStartPosition.CenterScreen;
             this.BackgroundImage = RobLauncherResourceMgmt.FindImage(ResourceType.Image_Form_Background);
             this.BackgroundImageLayout = ImageLayout.Stretch;
             this.KeyPreview = true;
@@ -63,16 +57,13 @@ namespace RenroZo
             SetFont(_outputLabel, ResourceType.CustomFont12_UnderLine);
 
             this.Controls.AddRange(new Control[] { _closeButton, _shrinkButton, _fileCheckButton, _gameStartButton, _bannerPicture, _statusLabel, _progressBar, _outputLabel });
-
-            _timer.Interval = 50;
-            _timer.Tick += new EventHandler(OnTimerTick);
         }
 
         #region IMainForm
         /// <summary>
         /// Shows the dummy banner while url loads; when it fails, the default banner is loaded.
         /// </summary>
-        public void SetBannerImage(string url)
+        public override void SetBannerImage(string url)
         {
             Image dummy = RobLauncherResourceMgmt.FindImage(ResourceType.Image_Picture_DummyBanner);
             _bannerPicture.Image = dummy;
@@ -81,39 +72,13 @@ namespace RenroZo
             _bannerPicture.LoadAsync(url);
         }
 
-        public void OnStatusCode(RobToDo.RunStatus status)
-        {
-            _statusLabel.Text = RobLauncherStringBundle.Instance.GetExternalTextLine(status.ToString());
-        }
-
-        public void OnProgressData(int ncount, int mcount, string output)
-        {
-            _progressBar.SetRolePerValue(ncount, mcount);
-            _outputLabel.Text = output;
-        }
-
         /// <summary>
         /// True while steps run: both buttons are disabled.
         /// </summary>
-        public void OnBindButtonList(bool isBind)
+        public override void OnBindButtonList(bool isBind)
         {
             _fileCheckButton.Enabled = false == isBind;
             _gameStartButton.Enabled = false == isBind;
-        }
-
-        public bool IsTimer()
-        {
-            return _timer.Enabled;
-        }
-
-        public void OnStartTimer()
-        {
-            _timer.Start();
-        }
-
-        public void OnStopTimer()
-        {
-            _timer.Stop();
         }
         #endregion
 
@@ -161,11 +126,6 @@ namespace RenroZo
         #endregion
 
         #region Event
-        private void OnTimerTick(object sender, EventArgs e)
-        {
-            RobLauncherMgmt.Instance.OnTimeTick();
-        }
-
         private void OnFormKeyDown(object sender, KeyEventArgs e)
         {
             if (Keys.F12 == e.KeyCode)
