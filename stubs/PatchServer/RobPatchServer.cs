@@ -99,10 +99,11 @@ namespace RenroZo.Stubs
             return listener;
         }
 
+        #region Private
         /// <summary>
         /// Zips content into name.dat, holding it under its own file name, and adds the list line.
         /// </summary>
-        public static void AddFile(string listFolder, string name, byte[] content, List<string> lines)
+        private static void AddFile(string listFolder, string name, byte[] content, List<string> lines)
         {
             string datPath = Path.Combine(listFolder, name + ".dat");
             Directory.CreateDirectory(Path.GetDirectoryName(datPath));
@@ -119,13 +120,12 @@ namespace RenroZo.Stubs
             }
         }
 
-        public static void WriteList(string listFolder, string listName, int version, List<string> lines)
+        private static void WriteList(string listFolder, string listName, int version, List<string> lines)
         {
             lines.Insert(0, version.ToString());
             File.WriteAllLines(Path.Combine(listFolder, listName), lines);
         }
 
-        #region Private
         private static string WebRelative(string webPath)
         {
             return webPath.Substring(RobLauncherStringBundle.WebAdress.Length);
