@@ -220,7 +220,6 @@ namespace RenroZo
                     parsingHelper.Enqueue(line);
                 }
 
-                receiveStream.Close();
                 _wbFileListData.ParseFileNameLineList(parsingHelper, _updateListFileName, true);
 
                 return true;
@@ -228,6 +227,13 @@ namespace RenroZo
             catch (WebException error)
             {
                 RobLauncherMgmt.Instance.CloseApplication_ByError(StringIds.UpdateListPatchFail, error.Message);
+            }
+            finally
+            {
+                if (null != receiveStream)
+                {
+                    receiveStream.Close();
+                }
             }
 
             return false;

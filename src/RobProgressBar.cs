@@ -69,16 +69,19 @@ namespace RenroZo
                     {
                         TextureBrush brush = new TextureBrush(image);
                         offScreenGraphics.FillRectangle(brush, RobProgressBar.innerLinePixel, RobProgressBar.innerLinePixel, remaining.Width, remaining.Height);
+                        brush.Dispose();
 
                         // Paints the part past the filled width black.
                         Rectangle remain = new Rectangle(remaining.Width, 0, this.Width - remaining.Width, this.Height);
                         SolidBrush solidBrush = new SolidBrush(Color.Black);
                         offScreenGraphics.FillRectangle(solidBrush, remain);
+                        solidBrush.Dispose();
                     }
                     else
                     {
                         LinearGradientBrush brush = new LinearGradientBrush(remaining, this.BackColor, this.ForeColor, LinearGradientMode.Horizontal);
                         offScreenGraphics.FillRectangle(brush, RobProgressBar.innerLinePixel, RobProgressBar.innerLinePixel, remaining.Width, remaining.Height);
+                        brush.Dispose();
                     }
 
                     e.Graphics.DrawImage(offScreenImage, 0, 0);

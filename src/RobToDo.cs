@@ -163,6 +163,13 @@ namespace RenroZo
 
         private void WcDownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
+            if (null != e.Error || e.Cancelled)
+            {
+                RobLauncherStringBundle.AddError("Game download Fail : " + (string)e.UserState);
+                RobLauncherMgmt.Instance.CloseApplication_ByError(StringIds.InstallationError);
+                return;
+            }
+
             _releaseZipList.Enqueue((string)e.UserState);
             RobLauncherMgmt.Instance.RemoveAddWatcherCount((string)e.UserState);
             RobLauncherMgmt.Instance.MainForm.OnProgressData(_downloadList.Count, _maxDownCount, _cutPath);
@@ -325,6 +332,13 @@ namespace RenroZo
 
         private void WcDownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
+            if (null != e.Error || e.Cancelled)
+            {
+                RobLauncherStringBundle.AddError("Resource download Fail : " + (string)e.UserState);
+                RobLauncherMgmt.Instance.CloseApplication_ByError(StringIds.InstallationError);
+                return;
+            }
+
             _releaseZipList.Enqueue((string)e.UserState);
         }
     }
@@ -410,6 +424,13 @@ namespace RenroZo
 
         private void WcDownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
+            if (null != e.Error || e.Cancelled)
+            {
+                RobLauncherStringBundle.AddError("Patcher download Fail : " + _locPath);
+                RobLauncherMgmt.Instance.CloseApplication_ByError(StringIds.InstallationError);
+                return;
+            }
+
             _curStep = RobToDo.Step.UnZip;
             RobLauncherMgmt.Instance.MainForm.OnProgressData(1, 2, "Update Patcher");
         }

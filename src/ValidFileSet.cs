@@ -37,7 +37,7 @@ namespace RenroZo
             _originalName = originalName;
 
             string ext = Path.GetExtension( _fullName );
-            if( ext.Equals( ".dll" ) || ext.Equals( ".exe")|| ext.Equals( ".Dll") )
+            if( ext.Equals( ".dll" , StringComparison.OrdinalIgnoreCase ) || ext.Equals( ".exe" , StringComparison.OrdinalIgnoreCase ) )
                 _isNeedCheckSum = true;
 
             string _FileName = Path.GetFileName( _fullName );

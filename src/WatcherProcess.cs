@@ -79,6 +79,11 @@ namespace RenroZo
         public void AddRenamed( RenamedEventArgs events )
         {
             int key = events.FullPath.GetHashCode();
+            if( true == _skipFolders.ContainsKey( key ) )
+            {
+                return;
+            }
+
             if ( false == _dictNews.ContainsKey( key ) )
             {
                 _dictNews.Add( key , events.FullPath);

@@ -12,9 +12,10 @@ namespace RenroZo
         {
             if (File.Exists(zipFilePath))
             {
+                ZipStorer zs = null;
                 try 
                 {
-                    ZipStorer zs = ZipStorer.Open(zipFilePath, FileAccess.Read);
+                    zs = ZipStorer.Open(zipFilePath, FileAccess.Read);
                     List<ZipStorer.ZipFileEntry> dir = zs.ReadCentralDir();
 
                     bool bRet = true;
@@ -46,8 +47,13 @@ namespace RenroZo
 
                     MessageBox.Show("UnZip Fail " + zipFilePath);
                 }
-                catch (Exception) 
+                catch (Exception error) 
                 {
+                    if (null != zs)
+                    {
+                        zs.Close();
+                    }
+                    RobLauncherStringBundle.AddError("UnZip Fail Exception : " + error.Message);
                 }
             }
 

@@ -55,6 +55,15 @@ namespace RenroZo.Tests
                 Assert.True(File.Exists(Path.Combine(launcher.InstallFolder, "Resources", "btn_gamestart_nor.png")));
                 Assert.True(File.Exists(Path.Combine(launcher.InstallFolder, RobLauncherStringBundle.LauncherUpdateLstName)));
                 Assert.Empty(Directory.GetFiles(launcher.InstallFolder, "*.dat", SearchOption.AllDirectories));
+
+                // A file that fails to download after the check closes the launcher.
+                File.Delete(Path.Combine(launcher.InstallFolder, "Resources", "btn_gamestart_nor.png"));
+                launcher.Restart();
+                launcher.Start(Argument);
+                File.Delete(Directory.GetFiles(launcher.ServerFolder, RobLauncherStringBundle.LauncherUpdateLstName, SearchOption.AllDirectories).Single());
+                RobTestLauncher.Pump(() => launcher.Boxes.Count > 0);
+                Assert.Equal(new[] { "|Installation error" }, launcher.Boxes);
+                Assert.IsType<RobLauncher_StartForm>(RobLauncherMgmt.Instance.MainForm);
             }
         }
 
@@ -118,6 +127,15 @@ namespace RenroZo.Tests
                 Assert.Equal("game data 2", File.ReadAllText(notice));
                 Assert.True(File.Exists(Path.Combine(launcher.InstallFolder, RobLauncherStringBundle.GameProcessName)));
                 Assert.Empty(Directory.GetFiles(launcher.InstallFolder, "*.dat", SearchOption.AllDirectories));
+
+                // A file that fails to download after the check closes the launcher.
+                RobPatchServer.Publish(launcher.ServerFolder, 3);
+                launcher.Restart();
+                launcher.Start(Argument);
+                File.Delete(Directory.GetFiles(launcher.ServerFolder, RobLauncherStringBundle.GameUpdateLstName, SearchOption.AllDirectories).Single());
+                RobTestLauncher.Pump(() => launcher.Boxes.Count > 0);
+                Assert.Equal(new[] { "|Installation error" }, launcher.Boxes);
+                Assert.Equal("game data 2", File.ReadAllText(notice));
             }
         }
 
