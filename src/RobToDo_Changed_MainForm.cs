@@ -4,8 +4,8 @@ namespace RenroZo
     {
         public override void Excute(RobVersionCheck checker)
         {
-            // The main form is set only when step 2 is not pending. Finish is called either way.
-            if (!checker.IsNeedToDo(2))
+            // The main form is set only when the launcher itself needs no update. Finish is called either way.
+            if (!checker.IsNeedToDo(RobVersionCheck.Need_UpdateLauncher))
             {
                 RobLauncherMgmt.Instance.SetMainForm();
             }

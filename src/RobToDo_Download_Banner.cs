@@ -4,8 +4,8 @@ namespace RenroZo
     {
         public override void Excute(RobVersionCheck checker)
         {
-            // When step 2 is pending, the step finishes without loading the banner.
-            if (checker.IsNeedToDo(2))
+            // When the launcher itself needs an update, the step finishes without loading the banner.
+            if (checker.IsNeedToDo(RobVersionCheck.Need_UpdateLauncher))
             {
                 Finish();
                 return;
