@@ -112,9 +112,7 @@ namespace RenroZo
 
             string originalName = _wbFileListData.DictCheckSumData[hashCode].Name;
             string fileName = RobLauncherStringBundle.Instance.RevertOriginalFileName(originalName);
-            bool bExist = File.Exists(Path.Combine(RobLauncherStringBundle.localDirectory, fileName));
-
-            return bExist;
+            return File.Exists(Path.Combine(RobLauncherStringBundle.localDirectory, fileName));
         }
 
         public void ReCheckLocalFileList()
@@ -207,13 +205,13 @@ namespace RenroZo
 
         private bool CheckWebFileList()
         {
-            System.IO.Stream receiveStream = null;
+            Stream receiveStream = null;
             try
             {
                 receiveStream = _web.OpenRead(_updateListFileWebAdress);
                 Queue<string> parsingHelper = new Queue<string>();
 
-                System.IO.StreamReader readStream = new System.IO.StreamReader(receiveStream);
+                StreamReader readStream = new StreamReader(receiveStream);
                 string line = string.Empty;
                 while ((line = readStream.ReadLine()) != null)
                 {

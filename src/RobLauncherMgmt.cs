@@ -180,9 +180,9 @@ namespace RenroZo
             }
             
 
-            if (System.Windows.Forms.MessageBox.Show(msg, RobLauncherStringBundle.GetString(id), MessageBoxButtons.OK) == DialogResult.OK)
+            if (MessageBox.Show(msg, RobLauncherStringBundle.GetString(id), MessageBoxButtons.OK) == DialogResult.OK)
             {
-                System.Windows.Forms.Application.Exit();
+                Application.Exit();
             }
         }
 
@@ -194,9 +194,9 @@ namespace RenroZo
                 MainForm.OnStopTimer();                
             }
 
-            if (System.Windows.Forms.MessageBox.Show(msg, string.Empty, MessageBoxButtons.OK) == DialogResult.OK)
+            if (MessageBox.Show(msg, string.Empty, MessageBoxButtons.OK) == DialogResult.OK)
             {
-                System.Windows.Forms.Application.Exit();
+                Application.Exit();
             }
         }
 

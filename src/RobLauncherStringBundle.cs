@@ -81,12 +81,7 @@ namespace RenroZo
 
         public static string FontName
         {
-            get
-            {
-                string fontString = Instance.GetExternalTextLine("Font");
-
-                return fontString;
-            }
+            get { return Instance.GetExternalTextLine("Font"); }
         }
 
         /// <summary>
@@ -228,8 +223,8 @@ namespace RenroZo
         /// </summary>
         public static int GetProgressRolePerValue(int ncount, int mcount)
         {
-            float cur = (float)ncount;
-            float max = (float)mcount;
+            float cur = ncount;
+            float max = mcount;
             float value = (1.0f - (cur / max)) * 100;
             value = 100 < value ? 100 : value;
             return (int)value;

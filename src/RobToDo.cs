@@ -165,7 +165,7 @@ namespace RenroZo
         {
             if (null != e.Error || e.Cancelled)
             {
-                RobLauncherStringBundle.AddError("Game download Fail : " + (string)e.UserState);
+                RobLauncherStringBundle.AddError("Game download Fail : " + e.UserState);
                 RobLauncherMgmt.Instance.CloseApplication_ByError(StringIds.InstallationError);
                 return;
             }
@@ -251,9 +251,7 @@ namespace RenroZo
         {
             base.OnTimeTick();
 
-            RobToDo.Step curStep = _curStep;
-
-            switch (curStep)
+            switch (_curStep)
             {
                 case RobToDo.Step.Download:
                     if (false == _web.IsBusy)
@@ -334,7 +332,7 @@ namespace RenroZo
         {
             if (null != e.Error || e.Cancelled)
             {
-                RobLauncherStringBundle.AddError("Resource download Fail : " + (string)e.UserState);
+                RobLauncherStringBundle.AddError("Resource download Fail : " + e.UserState);
                 RobLauncherMgmt.Instance.CloseApplication_ByError(StringIds.InstallationError);
                 return;
             }
@@ -667,9 +665,8 @@ namespace RenroZo
                         {
                             try 
                             { 
-                                string targetfilePath = pair.Value;
                                 File.Delete(pair.Value);
-                                RobLauncherMgmt.Instance.RemoveWatcherCount(targetfilePath);
+                                RobLauncherMgmt.Instance.RemoveWatcherCount(pair.Value);
                             }
                             catch (IOException)
                             {
