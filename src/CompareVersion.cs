@@ -110,9 +110,9 @@ namespace RenroZo
             if (false == mySum.Equals(wbSum))
                 return false;
 
-            string originalName = _wbFileListData.DictCheckSumData[hashCode].Name;
-            string fileName = RobLauncherStringBundle.Instance.RevertOriginalFileName(originalName);
-            return File.Exists(Path.Combine(RobLauncherStringBundle.localDirectory, fileName));
+            string saveFileName = _wbFileListData.DictCheckSumData[hashCode].Name;
+            string originalName = RobLauncherStringBundle.Instance.RevertOriginalFileName(saveFileName);
+            return File.Exists(Path.Combine(RobLauncherStringBundle.localDirectory, originalName));
         }
 
         public void ReCheckLocalFileList()

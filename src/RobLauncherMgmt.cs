@@ -277,15 +277,15 @@ namespace RenroZo
         {
             ClearLuancher();
 
-            string launcherPath = Path.Combine(RobLauncherStringBundle.localDirectory, RobLauncherStringBundle.PatcherProcessName);
+            string patcherPath = Path.Combine(RobLauncherStringBundle.localDirectory, RobLauncherStringBundle.PatcherProcessName);
 
             if (RobLauncherStringBundle.SingleProcess)
             {
-                Process.Start(launcherPath);
+                Process.Start(patcherPath);
             }
             else
             {
-                Process.Start(launcherPath, _argument.ArgumentPatcher);
+                Process.Start(patcherPath, _argument.ArgumentPatcher);
             }
 
             Application.Exit();

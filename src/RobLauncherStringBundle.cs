@@ -249,16 +249,16 @@ namespace RenroZo
             }
         }
 
-        private static string _localDefaultFileDirectory = string.Empty;
-        public static string LocalDefaultFileDirectory
+        private static string _localDefaultFilePath = string.Empty;
+        public static string LocalDefaultFilePath
         {
             get
             {
-                if (string.IsNullOrEmpty(_localDefaultFileDirectory))
+                if (string.IsNullOrEmpty(_localDefaultFilePath))
                 {
-                    _localDefaultFileDirectory = Path.Combine(localDirectory, "rob_launcher_data.lst");
+                    _localDefaultFilePath = Path.Combine(localDirectory, "rob_launcher_data.lst");
                 }
-                return _localDefaultFileDirectory;
+                return _localDefaultFilePath;
             }
         }
         #endregion
@@ -286,9 +286,9 @@ namespace RenroZo
         {
             try
             {
-                if (File.Exists(LocalDefaultFileDirectory))
+                if (File.Exists(LocalDefaultFilePath))
                 {
-                    string[] lines = File.ReadAllLines(LocalDefaultFileDirectory);
+                    string[] lines = File.ReadAllLines(LocalDefaultFilePath);
 
                     for (int i = 0; i < lines.Length; i++)
                     {

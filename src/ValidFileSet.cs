@@ -40,12 +40,12 @@ namespace RenroZo
             if( ext.Equals( ".dll" , StringComparison.OrdinalIgnoreCase ) || ext.Equals( ".exe" , StringComparison.OrdinalIgnoreCase ) )
                 _isNeedCheckSum = true;
 
-            string _FileName = Path.GetFileName( _fullName );
-            if( _FileName.Equals( "GameGuard.des") )
+            string fileName = Path.GetFileName( _fullName );
+            if( fileName.Equals( "GameGuard.des") )
                 _isNeedCheckSum = true;
 
             // luancher는 실행파일이므로 사용중이라서 checkSum을 검사못함.
-            if( _FileName.Equals( "rob_launcher.exe") )
+            if( fileName.Equals( "rob_launcher.exe") )
                 _isNeedCheckSum = false;
         }
     }

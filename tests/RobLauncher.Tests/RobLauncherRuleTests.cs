@@ -62,7 +62,7 @@ namespace RenroZo.Tests
         {
             using (RobTestLauncher launcher = new RobTestLauncher("url=http://commented/ ###", "app_name=a=b.exe", "app_name=game.exe"))
             {
-                string settings = RobLauncherStringBundle.LocalDefaultFileDirectory;
+                string settings = RobLauncherStringBundle.LocalDefaultFilePath;
                 Assert.StartsWith("http://127.0.0.1:", RobLauncherStringBundle.WebAdress);
                 Assert.Equal("game.exe", RobLauncherStringBundle.GameProcessName);
                 Assert.False(RobLauncherStringBundle.SingleProcess);
@@ -115,7 +115,7 @@ namespace RenroZo.Tests
         {
             using (RobTestLauncher launcher = new RobTestLauncher())
             {
-                File.AppendAllLines(RobLauncherStringBundle.LocalDefaultFileDirectory, new[] { "url=http://127.0.0.1:1/" });
+                File.AppendAllLines(RobLauncherStringBundle.LocalDefaultFilePath, new[] { "url=http://127.0.0.1:1/" });
                 launcher.Restart();
 
                 Assert.False(launcher.Start(Argument));
