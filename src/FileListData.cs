@@ -9,7 +9,7 @@ namespace RenroZo
     {
         private Dictionary<int , CheckSumData> _dictCheckSumData = new Dictionary<int , CheckSumData>();
         private Queue<string> _queueDownloadFile                 = new Queue<string>();
-        private List<ValidFileSet> _listValidFileLists           = new List<ValidFileSet>();
+        private List<ValidFileSet> _listValidFileSets            = new List<ValidFileSet>();
         private long _version;
 
         #region Property
@@ -30,7 +30,7 @@ namespace RenroZo
 
         public List<ValidFileSet> ListValidFileSets
         {
-            get { return _listValidFileLists; }
+            get { return _listValidFileSets; }
         }
 
         public bool IsEmpty
@@ -113,7 +113,7 @@ namespace RenroZo
                 {
                     string orgFileName = fileName.Remove(fileName.Length - 4, 4);
                     orgFileName = Path.Combine( RobLauncherStringBundle.localDirectory ,orgFileName );
-                    _listValidFileLists.Add( new ValidFileSet( orgFileName , checkSumHistory, fileName ) );
+                    _listValidFileSets.Add( new ValidFileSet( orgFileName , checkSumHistory, fileName ) );
                 }
             }
 
